@@ -1,0 +1,11 @@
+using System.Runtime.Serialization;
+
+namespace SabreToothWS
+{
+    [DataContract]
+    public enum LicenseType
+    {
+        [EnumMember]
+        MacLicense,
+    }
+}
